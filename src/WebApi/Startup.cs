@@ -69,6 +69,10 @@ namespace Talneren.Loyalty.CardsMobile.WebApi
 
         public void Configure(IApplicationBuilder app, IWebHostEnvironment b)
         {
+            // First, so every response carries the CORS headers and a browser's preflight, which
+            // has no credentials, is answered before authentication.
+            app.UseCors("CorsPolicy");
+
             // This is registered before authentication, so /health answers without credentials.
             app.UseHealthChecks("/health");
 

@@ -40,6 +40,8 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Tests
             _client = _api.CreateClient();
         }
 
+        public HttpClient Client => _client;
+
         public async Task<(HttpStatusCode Status, string Body)> Send(string method, string url, string json = null, string credentials = "user:password")
         {
             var request = new HttpRequestMessage(new HttpMethod(method), url);

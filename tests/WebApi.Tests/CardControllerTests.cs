@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Xunit;
@@ -32,6 +33,22 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Tests
             Assert.Equal((HttpStatusCode.Unauthorized, ""), await api.Send("GET", "v1/card/1/purchases", credentials: null));
             Assert.Equal((HttpStatusCode.Unauthorized, ""), await api.Send("GET", "v1/card/1/purchases", credentials: "user:wrong"));
             Assert.Equal((HttpStatusCode.OK, "[]"), await api.Send("GET", "v1/card/1/purchases"));
+        }
+
+        [Fact]
+        public async Task Cors_AnswersAPreflightWithoutCredentialsAndMarksResponses()
+        {
+            using var api = new Api(false);
+            var preflight = new HttpRequestMessage(HttpMethod.Options, "v1/card/1/purchases");
+            preflight.Headers.Add("Origin", "http://app.example");
+            preflight.Headers.Add("Access-Control-Request-Method", "GET");
+            var response = await api.Client.SendAsync(preflight);
+            Assert.Equal(HttpStatusCode.NoContent, response.StatusCode);
+            Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+            var get = new HttpRequestMessage(HttpMethod.Get, "/health");
+            get.Headers.Add("Origin", "http://app.example");
+            response = await api.Client.SendAsync(get);
+            Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
         }
 
         [Fact]
