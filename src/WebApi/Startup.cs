@@ -67,7 +67,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi
             services.AddHealthChecks();
         }
 
-        public void Configure(IApplicationBuilder app, IWebHostEnvironment b)
+        public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
         {
             // First, so every response carries the CORS headers and a browser's preflight, which
             // has no credentials, is answered before authentication.
