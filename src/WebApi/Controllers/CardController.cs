@@ -43,21 +43,18 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Controllers
             {
                 // Either parameter is null when it is left out of the query string. Both are
                 // passed on unchanged, and the query decides which one to use.
-                var result=await _mediator.Send(new CardByContactQuery()
+                return await _mediator.Send(new CardByContactQuery()
                 {
                     Email = email,
                     Phone = msisdn
                 });
-                
-                return result;
             }
             
             [HttpGet("anonymous")]
             public async Task<string> GenerateCard()
             {
                 // This GET sends a command, and every call sends a new GenerateCardCommand.
-                var result = await _mediator.Send(new GenerateCardCommand());
-                return result;
+                return await _mediator.Send(new GenerateCardCommand());
             }
             
             [HttpPost("anonymous/{cardNumber}")]
@@ -141,14 +138,10 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Controllers
             [HttpGet("{cardNumber}/specials")]
             public async Task<PromotionDto[]> GetPromotions(string cardNumber)
             {
-                var query = new PromotionsQuery()
+                return await _mediator.Send(new PromotionsQuery()
                 {
                     CardNumber = cardNumber
-                };
-                
-                var r=await _mediator.Send(query);
-                
-                return r;
+                });
             }
 
 /// <summary>
@@ -178,9 +171,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Controllers
                     query.EndDate = ved;
                 }
                 
-                var r = await _mediator.Send(query);
-                
-                return r;
+                return await _mediator.Send(query);
             }
     }
 }
