@@ -120,16 +120,16 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Controllers
             [HttpGet("{cardNumber}")]
             public async Task<IActionResult> GetCardInfo(string cardNumber)
             {
-                var r=await _mediator.Send(new CardInfoQuery
+                var result = await _mediator.Send(new CardInfoQuery
                 {
                     CardNumber = cardNumber
                 });
-                if (r.Success) {
+                if (result.Success) {
                     // On success only Data is returned, not the Success flag or the Error field.
-                    return Ok(r.Data);
+                    return Ok(result.Data);
                 }
 
-                return StatusCode(422, new Error {Code = r.Error});
+                return StatusCode(422, new Error {Code = result.Error});
             }
 
 /// <summary>
@@ -152,23 +152,23 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Controllers
             {
                 // The date must match yyyy-MM-dd exactly, with a four-digit year and a two-digit
                 // month and day.
-                var isValidStartDate = DateTime.TryParseExact(startDate, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var vsd);
+                var isValidStartDate = DateTime.TryParseExact(startDate, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedStartDate);
                 // A missing or malformed start date returns an empty array with status 200, and
                 // the mediator is not called.
                 if (!isValidStartDate) return new PurchasesDto[]{};
                 var query  = new PurchasesQuery()
                 {
                     CardNumber = cardNumber,
-                    StartDate = vsd
+                    StartDate = parsedStartDate
                 };
 
                 var isValidEndDate =
-                    DateTime.TryParseExact(endDate, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var ved);
+                    DateTime.TryParseExact(endDate, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedEndDate);
                 // A missing or malformed end date is ignored, so EndDate keeps its default and the
                 // query is sent with only a start date.
                 if (isValidEndDate)
                 {
-                    query.EndDate = ved;
+                    query.EndDate = parsedEndDate;
                 }
                 
                 return await _mediator.Send(query);
