@@ -67,7 +67,7 @@ namespace Talneren.Loyalty.CardsMobile.ContactService
             {
                 if (context.Request.Headers.Authorization != authorization)
                 {
-                    context.Response.StatusCode = 401;
+                    context.Response.StatusCode = StatusCodes.Status401Unauthorized;
                     return;
                 }
 

@@ -56,7 +56,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Tests
         {
             using var api = new Api(false);
             var (status, body) = await api.Send("GET", "v1/card/anonymous");
-            Assert.Equal((HttpStatusCode)422, status);
+            Assert.Equal(HttpStatusCode.UnprocessableEntity, status);
             var error = JsonDocument.Parse(body).RootElement;
             Assert.Equal("123", error.GetProperty("code").GetString());
             Assert.NotEmpty(error.GetProperty("description").GetString());
@@ -75,7 +75,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Tests
             using var api = new Api();
             var card = await NewCard(api);
             Assert.NotEqual(card, await NewCard(api));
-            Assert.Equal(((HttpStatusCode)422, "{\"code\":\"CARD_HAS_NO_CONTACT\"}"), await api.Send("GET", "v1/card/" + card));
+            Assert.Equal((HttpStatusCode.UnprocessableEntity, "{\"code\":\"CARD_HAS_NO_CONTACT\"}"), await api.Send("GET", "v1/card/" + card));
         }
 
         [Fact]
@@ -86,8 +86,8 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Tests
             Assert.Equal((HttpStatusCode.OK, ""), await api.Send("POST", "v1/card/anonymous/" + card, Ann));
             Assert.Equal((HttpStatusCode.OK, ""), await api.Send("POST", "v1/card/provided/" + Provided, Ann));
             Assert.Equal((HttpStatusCode.OK, "{\"channels\":[]," + Ann.Substring(1)), await api.Send("GET", "v1/card/" + Provided));
-            Assert.Equal(((HttpStatusCode)422, "{\"code\":\"CARD_HAS_CONTACT\"}"), await api.Send("POST", "v1/card/provided/" + Provided, Ann));
-            Assert.Equal(((HttpStatusCode)422, "{\"code\":\"CARD_NOT_FOUND\"}"), await api.Send("POST", "v1/card/provided/1", Ann));
+            Assert.Equal((HttpStatusCode.UnprocessableEntity, "{\"code\":\"CARD_HAS_CONTACT\"}"), await api.Send("POST", "v1/card/provided/" + Provided, Ann));
+            Assert.Equal((HttpStatusCode.UnprocessableEntity, "{\"code\":\"CARD_NOT_FOUND\"}"), await api.Send("POST", "v1/card/provided/1", Ann));
         }
 
         [Fact]
@@ -107,7 +107,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Tests
         {
             using var api = new Api();
             var bo = "{\"firstName\":\"Bo\",\"lastName\":\"Berg\",\"email\":\"bo@example.com\",\"phone\":\"4670999\"}";
-            Assert.Equal(((HttpStatusCode)422, "{\"code\":\"CARD_HAS_NO_CONTACT\"}"), await api.Send("POST", "v1/card/" + Provided, bo));
+            Assert.Equal((HttpStatusCode.UnprocessableEntity, "{\"code\":\"CARD_HAS_NO_CONTACT\"}"), await api.Send("POST", "v1/card/" + Provided, bo));
             await api.Send("POST", "v1/card/provided/" + Provided, Ann);
             Assert.Equal((HttpStatusCode.OK, ""), await api.Send("POST", "v1/card/" + Provided, bo));
             Assert.Equal((HttpStatusCode.OK, "{\"channels\":[]," + bo.Substring(1)), await api.Send("GET", "v1/card/" + Provided));
@@ -122,9 +122,9 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Tests
             Assert.Equal((HttpStatusCode.OK, ""), await api.Send("PUT", "v1/card/" + Provided + "/communication", channels));
             Assert.Equal((HttpStatusCode.OK, "{\"channels\":[\"Email\",\"Sms\"]," + Ann.Substring(1)), await api.Send("GET", "v1/card/" + Provided));
             var (status, body) = await api.Send("PUT", "v1/card/1/communication", channels);
-            Assert.Equal((HttpStatusCode)422, status);
+            Assert.Equal(HttpStatusCode.UnprocessableEntity, status);
             Assert.StartsWith("{\"code\":\"123\",\"description\":", body);
-            Assert.Equal(((HttpStatusCode)422, "{\"code\":\"CARD_NOT_FOUND\"}"), await api.Send("GET", "v1/card/1"));
+            Assert.Equal((HttpStatusCode.UnprocessableEntity, "{\"code\":\"CARD_NOT_FOUND\"}"), await api.Send("GET", "v1/card/1"));
         }
 
         [Fact]
@@ -134,7 +134,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Tests
             Assert.Equal((HttpStatusCode.OK, "[{\"id\":3,\"title\":\"Ten percent off\",\"description\":\"Ten percent off fresh bread.\",\"endDate\":\"2027-03-15T00:00:00\"}]"),
                 await api.Send("GET", "v1/card/2000000000024/specials"));
             var (status, body) = await api.Send("GET", "v1/card/1/specials");
-            Assert.Equal((HttpStatusCode)422, status);
+            Assert.Equal(HttpStatusCode.UnprocessableEntity, status);
             Assert.StartsWith("{\"code\":\"123\"", body);
         }
 

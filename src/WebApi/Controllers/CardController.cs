@@ -4,6 +4,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using MediatR;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Talneren.Loyalty.CardsMobile.WebApi.Infrastructure;
 using Error = Talneren.Loyalty.CardsMobile.WebApi.Infrastructure.Error;
@@ -70,7 +71,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Controllers
                 }
 
                 // On failure only Code is set. Description stays null and is left out of the JSON.
-                return StatusCode(422, new Error {Code = result.Error});
+                return StatusCode(StatusCodes.Status422UnprocessableEntity, new Error {Code = result.Error});
             }
             
             [HttpPost("provided/{cardNumber}")]
@@ -85,7 +86,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Controllers
                     return Ok();
                 }
 
-                return StatusCode(422, new Error {Code = result.Error});
+                return StatusCode(StatusCodes.Status422UnprocessableEntity, new Error {Code = result.Error});
             }
 
             /// <summary>
@@ -111,7 +112,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Controllers
                     return Ok();
                 }
 
-                return StatusCode(422, new Error {Code = response.Error});
+                return StatusCode(StatusCodes.Status422UnprocessableEntity, new Error {Code = response.Error});
             }
             
 /// <summary>
@@ -129,7 +130,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Controllers
                     return Ok(result.Data);
                 }
 
-                return StatusCode(422, new Error {Code = result.Error});
+                return StatusCode(StatusCodes.Status422UnprocessableEntity, new Error {Code = result.Error});
             }
 
 /// <summary>

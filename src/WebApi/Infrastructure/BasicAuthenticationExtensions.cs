@@ -56,7 +56,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Infrastructure
 
         private void Fail(HttpContext context)
         {
-            context.Response.StatusCode = 401;
+            context.Response.StatusCode = StatusCodes.Status401Unauthorized;
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Infrastructure
             {
                 // Unhandled exceptions use 422, the same status the controller uses when a handler
                 // reports failure.
-                context.Response.StatusCode = 422;
+                context.Response.StatusCode = StatusCodes.Status422UnprocessableEntity;
                 context.Response.ContentType = "application/json";
                 string body = JsonSerializer.Serialize(new Error(e), JsonSettings);
                 await context.Response.WriteAsync(body);
