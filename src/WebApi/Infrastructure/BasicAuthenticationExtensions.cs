@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Builder;
 using System.Net.Http.Headers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Net.Http.Headers;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace Talneren.Loyalty.CardsMobile.WebApi.Infrastructure
@@ -29,9 +30,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Infrastructure
         {
             _next = next;
             // For example, user "a" and password "b" give "a:b", which encodes to "YTpi".
-            var token= user + ":" + password;
-            byte[] tokenAsArray = System.Text.Encoding.UTF8.GetBytes(token); 
-            _authToken = Convert.ToBase64String(tokenAsArray);
+            _authToken = Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
         }
 
         public async Task Invoke(HttpContext context)
