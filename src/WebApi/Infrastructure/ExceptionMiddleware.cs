@@ -1,5 +1,6 @@
 using System;
 using System.Text.Json;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
@@ -43,7 +44,7 @@ namespace Talneren.Loyalty.CardsMobile.WebApi.Infrastructure
             _next = next;
         }
 
-        public async System.Threading.Tasks.Task Invoke(HttpContext context)
+        public async Task Invoke(HttpContext context)
         {
             try
             {
